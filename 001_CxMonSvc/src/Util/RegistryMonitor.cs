@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.ComponentModel;
 using System.IO;
+using FollowerCore.Utilities;
 
 namespace CxMonSvc.Util
 {
@@ -89,13 +90,13 @@ namespace CxMonSvc.Util
             {
                 if (_defaultValue.GetType() == typeof(string))
                 {
-                    RegistryUtils.Write(registryHive, keyPath, valueName, defaultValue.ToString());
+                    RegistryUtils.WriteString(registryHive, keyPath, valueName, defaultValue.ToString());
                 }
                 else
                 {
                     // Any non-string default goes through Convert.ToInt32, which throws
                     // OverflowException for numbers outside the Int32 range.
-                    RegistryUtils.Write(registryHive, keyPath, valueName, Convert.ToInt32(defaultValue));
+                    RegistryUtils.WriteInt32(registryHive, keyPath, valueName, Convert.ToInt32(defaultValue));
                 }
             }
         }
@@ -213,7 +214,7 @@ namespace CxMonSvc.Util
         private void ThreadLoop()
         {
             IntPtr key = IntPtr.Zero;
-            int result = RegistryUtils.OpenKeyForNotification(_registryHive, _registryKey, out key);
+            int result = RegistryUtils.OpenKeyForNotification(_registryHive, _registryKey, ref key);
             if (result != 0)
             {
                 throw new Win32Exception(result);
@@ -224,7 +225,7 @@ namespace CxMonSvc.Util
 
             value = _defaultValue;
             // Baseline state that each notification is compared against.
-            keyExists = RegistryUtils.Read(_registryHive, _registryKey, _registryValueName, out value);
+            keyExists = RegistryUtils.Read(_registryHive, _registryKey, _registryValueName, ref value);
 
             try
             {
@@ -255,7 +256,7 @@ namespace CxMonSvc.Util
                         //Registry key has been updated.
                         T prevValue = _defaultValue;
                         // Despite its name, prevValue holds the value as read just now.
-                        bool prevKeyExists = RegistryUtils.Read(_registryHive, _registryKey, _registryValueName, out prevValue);
+                        bool prevKeyExists = RegistryUtils.Read(_registryHive, _registryKey, _registryValueName, ref prevValue);
 
                         RegistryMonitor<T>.EventType eventType = GetEventType(keyExists, prevKeyExists);
 

@@ -381,6 +381,31 @@ namespace FollowerCore.Utilities
         }
 
         /// <summary>
+        /// True when the value exists under the key as an int or a string, the two types Read
+        /// handles.
+        /// </summary>
+        public static bool KeyExists(RegistryHive hive, string key, string valueName)
+        {
+            bool flag = false;
+            try
+            {
+                if (_RegistryHelper != null)
+                {
+                    uint num;
+                    string str;
+                    flag = _RegistryHelper.ReadRegistryInt32(GetHiveAsEnum(hive), key, valueName, out num)
+                        || _RegistryHelper.ReadRegistryString(GetHiveAsEnum(hive), key, valueName, out str);
+                }
+                FollowerLog.Log("RegistryUtils::KeyExists()", Severity.INFORMATION, GetKeyAsString(hive, key) + "\n" + valueName);
+            }
+            catch (Exception exception)
+            {
+                FollowerLog.Log("RegistryUtils::KeyExists()", Severity.WARNING, GetKeyAsString(hive, key) + "\n" + valueName, exception);
+            }
+            return flag;
+        }
+
+        /// <summary>
         /// Tells whether Read can handle T: true only for a non-null int or string.
         /// </summary>
         public static bool CheckType<T>(T value)
@@ -619,7 +644,7 @@ namespace FollowerCore.Utilities
             switch (hive)
             {
                 case RegistryHive.ClassesRoot:
-                    return RegistryHiveType_tag.eHKEY_LOCAL_MACHINE;
+                    return RegistryHiveType_tag.eHKEY_CLASSES_ROOT;
 
                 case RegistryHive.CurrentUser:
                     return RegistryHiveType_tag.eHKEY_CURRENT_USER;

@@ -1,0 +1,18 @@
+// Stand-in for what Windows does before CxMonSvc runs: COM activation hands RegistryUtils the
+// utility service's RegistryHelper. This entry point sets it, then runs CxMonSvc.exe's own
+// entry point with the same arguments.
+using System.Reflection;
+using FollowerCore.Utilities;
+
+namespace CxUtilSvc
+{
+	static class Program
+	{
+		static void Main(string[] args)
+		{
+			typeof(RegistryUtils).GetField("_RegistryHelper", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new RegistryHelperStandIn().GetTransparentProxy());
+			RegistryUtils._isAvailable = true;
+			Assembly.Load("CxMonSvc").EntryPoint.Invoke(null, new object[] { args });
+		}
+	}
+}
