@@ -55,7 +55,18 @@ namespace Tests
 
         public static bool EventLogged(string text, EventLogEntryType type)
         {
-            return WaitFor(() => new EventLog("Application").Entries.Cast<EventLogEntry>().Any(e => e.EntryType == type && e.Message.Contains(text)));
+            return WaitFor(() =>
+            {
+                try
+                {
+                    return new EventLog("Application").Entries.Cast<EventLogEntry>().Any(e => e.EntryType == type && e.Message.Contains(text));
+                }
+                catch (Exception)
+                {
+                    // Mono's file event log fails on an entry that is being written: look again.
+                    return false;
+                }
+            });
         }
 
         /// <summary>

@@ -36,38 +36,40 @@ namespace CxUtilSvc
 			try
 			{
 				lock (_registryLock)
-				switch (call.MethodName)
 				{
-					case "GetVersion":
-						Version version = Assembly.GetExecutingAssembly().GetName().Version;
-						args = new object[] { (uint)version.Major, (uint)version.Minor, (uint)version.Build, (uint)version.Revision };
-						break;
-					case "ReadRegistryInt32":
-						object read = Read(args);
-						args[3] = read is int ? unchecked((uint)(int)read) : 0u;
-						result = read is int;
-						break;
-					case "ReadRegistryString":
-						args[3] = Read(args) as string;
-						result = args[3] != null;
-						break;
-					case "WriteRegistryInt32":
-						Write(args, unchecked((int)(uint)args[3]), RegistryValueKind.DWord);
-						break;
-					case "WriteRegistryString":
-						Write(args, args[3], RegistryValueKind.String);
-						break;
-					case "KeyExists":
-						using (RegistryKey root = OpenBaseKey(args))
-						using (RegistryKey key = root.OpenSubKey((string)args[1]))
-						{
-							result = key != null;
-						}
-						break;
-					case "SetLocalizedEP":
-						LocalizedEP = (string)args[0];
-						result = null;
-						break;
+					switch (call.MethodName)
+					{
+						case "GetVersion":
+							Version version = Assembly.GetExecutingAssembly().GetName().Version;
+							args = new object[] { (uint)version.Major, (uint)version.Minor, (uint)version.Build, (uint)version.Revision };
+							break;
+						case "ReadRegistryInt32":
+							object read = Read(args);
+							args[3] = read is int ? unchecked((uint)(int)read) : 0u;
+							result = read is int;
+							break;
+						case "ReadRegistryString":
+							args[3] = Read(args) as string;
+							result = args[3] != null;
+							break;
+						case "WriteRegistryInt32":
+							Write(args, unchecked((int)(uint)args[3]), RegistryValueKind.DWord);
+							break;
+						case "WriteRegistryString":
+							Write(args, args[3], RegistryValueKind.String);
+							break;
+						case "KeyExists":
+							using (RegistryKey root = OpenBaseKey(args))
+							using (RegistryKey key = root.OpenSubKey((string)args[1]))
+							{
+								result = key != null;
+							}
+							break;
+						case "SetLocalizedEP":
+							LocalizedEP = (string)args[0];
+							result = null;
+							break;
+					}
 				}
 			}
 			catch (Exception e)
