@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Threading;
@@ -21,14 +20,12 @@ namespace Tests
     /// </summary>
     static class Host
     {
-        public static readonly RegistryHelperStandIn Helper = new RegistryHelperStandIn();
+        public static readonly RegistryHelperStandIn Helper = RegistryHelperStandIn.HandToRegistryUtils();
 
         private static readonly BlockingCollection<Action> _uiWork = new BlockingCollection<Action>();
 
         static Host()
         {
-            typeof(RegistryUtils).GetField("_RegistryHelper", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Helper.GetTransparentProxy());
-            RegistryUtils._isAvailable = true;
             new Thread(() =>
             {
                 Dispatcher.CurrentDispatcher.VerifyAccess();

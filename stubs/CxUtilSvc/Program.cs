@@ -2,7 +2,6 @@
 // utility service's RegistryHelper. This entry point sets it, then runs CxMonSvc.exe's own
 // entry point with the same arguments.
 using System.Reflection;
-using FollowerCore.Utilities;
 
 namespace CxUtilSvc
 {
@@ -10,8 +9,7 @@ namespace CxUtilSvc
 	{
 		static void Main(string[] args)
 		{
-			typeof(RegistryUtils).GetField("_RegistryHelper", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new RegistryHelperStandIn().GetTransparentProxy());
-			RegistryUtils._isAvailable = true;
+			RegistryHelperStandIn.HandToRegistryUtils();
 			Assembly.Load("CxMonSvc").EntryPoint.Invoke(null, new object[] { args });
 		}
 	}

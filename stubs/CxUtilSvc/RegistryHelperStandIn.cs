@@ -8,6 +8,7 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using Microsoft.Win32;
 using CxUtilSvcLib;
+using FollowerCore.Utilities;
 
 namespace CxUtilSvc
 {
@@ -21,6 +22,17 @@ namespace CxUtilSvc
 
 		public RegistryHelperStandIn() : base(typeof(RegistryHelper))
 		{
+		}
+
+		/// <summary>
+		/// Does COM activation's part: hands a new stand-in to RegistryUtils as its helper.
+		/// </summary>
+		public static RegistryHelperStandIn HandToRegistryUtils()
+		{
+			RegistryHelperStandIn helper = new RegistryHelperStandIn();
+			typeof(RegistryUtils).GetField("_RegistryHelper", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, helper.GetTransparentProxy());
+			RegistryUtils._isAvailable = true;
+			return helper;
 		}
 
 		/// <summary>

@@ -391,10 +391,11 @@ namespace FollowerCore.Utilities
             {
                 if (_RegistryHelper != null)
                 {
+                    RegistryHiveType_tag hiveType = GetHiveAsEnum(hive);
                     uint num;
                     string str;
-                    flag = _RegistryHelper.ReadRegistryInt32(GetHiveAsEnum(hive), key, valueName, out num)
-                        || _RegistryHelper.ReadRegistryString(GetHiveAsEnum(hive), key, valueName, out str);
+                    flag = _RegistryHelper.ReadRegistryInt32(hiveType, key, valueName, out num)
+                        || _RegistryHelper.ReadRegistryString(hiveType, key, valueName, out str);
                 }
                 FollowerLog.Log("RegistryUtils::KeyExists()", Severity.INFORMATION, GetKeyAsString(hive, key) + "\n" + valueName);
             }
