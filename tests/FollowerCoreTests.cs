@@ -249,6 +249,28 @@ namespace Tests
             }
         }
 
+        private class ColleagueBase
+        {
+            public readonly List<object> Received = new List<object>();
+
+            public void Register(object message)
+            {
+                FollowerMediator.Instance.Register(message, OnBaseMessage);
+            }
+
+            private void OnBaseMessage(object parameter)
+            {
+                Received.Add(parameter);
+            }
+        }
+
+        private class DerivedColleague : ColleagueBase
+        {
+            private void OnBaseMessage(object parameter)
+            {
+            }
+        }
+
         [Fact]
         public void MediatorDeliversToRegisteredColleagues()
         {
@@ -277,6 +299,12 @@ namespace Tests
                 Assert.Empty(colleague.Received);
 
                 Assert.Throws<ArgumentException>(() => FollowerMediator.Instance.Register("static", Colleague.OnStatic));
+
+                // The registered method runs, though the target's own class declares one of that name.
+                DerivedColleague derived = new DerivedColleague();
+                derived.Register("base");
+                FollowerMediator.Instance.NotifyColleagues("base", 2);
+                Assert.Equal(new object[] { 2 }, derived.Received);
 
                 // A colleague whose target is gone is dropped.
                 Thread thread = new Thread(() => FollowerMediator.Instance.Register("gone", new Colleague().OnMessage));

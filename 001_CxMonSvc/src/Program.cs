@@ -10,19 +10,19 @@ namespace CxMonSvc
         static void Main(string[] args)
         {
             // With any argument the process only handles the switch and exits without running the
-            // service. An unknown switch does nothing.
+            // service. An unknown switch does nothing; a failed install or uninstall exits with 1.
             if (args.Length > 0)
             {
                 switch (args[0])
                 {
                     case "/install":
                         {
-                            Util.Installer.Install();
+                            if (!Util.Installer.Install()) System.Environment.ExitCode = 1;
                             break;
                         }
                     case "/uninstall":
                         {
-                            Util.Installer.Uninstall();
+                            if (!Util.Installer.Uninstall()) System.Environment.ExitCode = 1;
                             break;
                         }
                 }

@@ -227,12 +227,12 @@ namespace CxMonSvc.Util
             // Baseline state that each notification is compared against.
             keyExists = RegistryUtils.Read(_registryHive, _registryKey, _registryValueName, ref value);
 
+            //We use the EventObj to tell when the Windows Event has been fired, or when
+            //we've been asked to terminate.
+            AutoResetEvent eventObj = new AutoResetEvent(false);
+
             try
             {
-                //We use the EventObj to tell when the Windows Event has been fired, or when
-                //we've been asked to terminate.
-                AutoResetEvent eventObj = new AutoResetEvent(false);
-
                 // Order matters: WaitAny index 0 is a registry change and index 1 is termination.
                 WaitHandle[] eventList = new WaitHandle[] { eventObj, _eventTerminate };
 
@@ -283,6 +283,8 @@ namespace CxMonSvc.Util
                 {
                     RegistryUtils.CloseKey(key);
                 }
+                // Closed after the key, which ends the registration that signals it.
+                eventObj.Close();
             }
         }
         /// <summary>

@@ -364,7 +364,12 @@ namespace FollowerCore.Mediator
                     // If the Callback points to a valid target then get the Action.
                     if (weakAction.IsAlive)
                     {
-                        actions.Add(weakAction.CreateAction());
+                        // The target can be collected after the check; its callback is then left out.
+                        Action<object> action = weakAction.CreateAction();
+                        if (action != null)
+                        {
+                            actions.Add(action);
+                        }
                     }
                     // Otherwise make the WeakRef cleanup tasks.
                     else
@@ -462,14 +467,15 @@ namespace FollowerCore.Mediator
         internal Action<object> CreateAction()
         {
             // Make sure we are still alive.
-            if (!IsAlive) 
+            object target = Target;
+            if (target == null) 
                 return null;
 
             try
             {
-                // The delegate is rebuilt from the method name against the live target on every
+                // The delegate is rebuilt from the stored method against the live target on every
                 // call. Only a method taking a single object parameter binds to Action<object>.
-                return Delegate.CreateDelegate(typeof(Action<object>), Target, _method.Name) as Action<object>;
+                return Delegate.CreateDelegate(typeof(Action<object>), target, _method) as Action<object>;
             }
             catch (Exception e)
             {

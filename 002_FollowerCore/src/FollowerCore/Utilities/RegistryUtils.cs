@@ -695,7 +695,10 @@ namespace FollowerCore.Utilities
         {
             // ServiceController throws if the service is not installed; IsAvailable's catch turns
             // that into false.
-            return (ServiceControllerStatus.Running == new ServiceController { ServiceName = _ServiceName }.Status);
+            using (ServiceController controller = new ServiceController { ServiceName = _ServiceName })
+            {
+                return (ServiceControllerStatus.Running == controller.Status);
+            }
         }
 
         public static bool IsRegistryLoggingEnabled { get; set; }
