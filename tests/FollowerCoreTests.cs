@@ -249,24 +249,9 @@ namespace Tests
             }
         }
 
-        private class ColleagueBase
+        private class DerivedColleague : Colleague
         {
-            public readonly List<object> Received = new List<object>();
-
-            public void Register(object message)
-            {
-                FollowerMediator.Instance.Register(message, OnBaseMessage);
-            }
-
-            private void OnBaseMessage(object parameter)
-            {
-                Received.Add(parameter);
-            }
-        }
-
-        private class DerivedColleague : ColleagueBase
-        {
-            private void OnBaseMessage(object parameter)
+            private new void OnMessage(object parameter)
             {
             }
         }
@@ -302,7 +287,7 @@ namespace Tests
 
                 // The registered method runs, though the target's own class declares one of that name.
                 DerivedColleague derived = new DerivedColleague();
-                derived.Register("base");
+                FollowerMediator.Instance.Register("base", derived.OnMessage);
                 FollowerMediator.Instance.NotifyColleagues("base", 2);
                 Assert.Equal(new object[] { 2 }, derived.Received);
 
