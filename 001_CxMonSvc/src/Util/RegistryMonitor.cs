@@ -115,7 +115,7 @@ namespace CxMonSvc.Util
         {
             // Stays true until MonitorThread clears _thread after the loop ends, including when it
             // ended through an error.
-            get { return !(_thread == null); }
+            get { return _thread != null; }
         }
 
         public bool PauseNotifications
@@ -254,24 +254,23 @@ namespace CxMonSvc.Util
                     if (WaitHandle.WaitAny(eventList) == 0)
                     {
                         //Registry key has been updated.
-                        T prevValue = _defaultValue;
-                        // Despite its name, prevValue holds the value as read just now.
-                        bool prevKeyExists = RegistryUtils.Read(_registryHive, _registryKey, _registryValueName, ref prevValue);
+                        T currentValue = _defaultValue;
+                        bool currentKeyExists = RegistryUtils.Read(_registryHive, _registryKey, _registryValueName, ref currentValue);
 
-                        RegistryMonitor<T>.EventType eventType = GetEventType(keyExists, prevKeyExists);
+                        EventType eventType = GetEventType(keyExists, currentKeyExists);
 
                         // When only unrelated parts of the key changed, nothing is raised and the
                         // baseline stays as it is.
-                        if ((keyExists != prevKeyExists) || (!EqualityComparer<T>.Default.Equals(value, prevValue)))
+                        if ((keyExists != currentKeyExists) || (!EqualityComparer<T>.Default.Equals(value, currentValue)))
                         {
-                            RegistryValueEventArgs args = new RegistryValueEventArgs(eventType, value, prevValue);
+                            RegistryValueEventArgs args = new RegistryValueEventArgs(eventType, value, currentValue);
                             // Fire our notification event.
                             OnRegistryKeyChanged(args);
 
                             // The baseline moves forward even while notifications are paused, so
                             // changes made during a pause are never reported afterwards.
-                            keyExists = prevKeyExists;
-                            value = prevValue;
+                            keyExists = currentKeyExists;
+                            value = currentValue;
                         }
                     }
                 }
