@@ -110,7 +110,7 @@ namespace FollowerCore
 					}
 					else
 					{
-						if (_is64BitOs.GetValueOrDefault() && _is64BitOs.HasValue)
+						if (_is64BitOs.Value)
 						{
 							is64BitOs = true;
 						}
