@@ -23,13 +23,13 @@ namespace FollowerCore.Utilities
         private const int Int32ByteSize = 4;
         private const int ERROR_SUCCESS = 0;
         private static CxUtilSvcLib.RegistryHelper _RegistryHelper;
-        private static readonly IntPtr HKEY_CLASSES_ROOT = ((IntPtr)((long)-2147483648));
-        private static readonly IntPtr HKEY_CURRENT_USER = ((IntPtr)((long)-2147483647));
-        private static readonly IntPtr HKEY_LOCAL_MACHINE = ((IntPtr)((long)-2147483646));
-        private static readonly IntPtr HKEY_USERS = ((IntPtr)((long)-2147483645));
-        private static readonly IntPtr HKEY_PERFORMANCE_DATA = ((IntPtr)((long)-2147483644));
-        private static readonly IntPtr HKEY_CURRENT_CONFIG = ((IntPtr)((long)-2147483643));
-        private static readonly IntPtr HKEY_DYN_DATA = ((IntPtr)((long)-2147483642));
+        private static readonly IntPtr HKEY_CLASSES_ROOT = (IntPtr)(-2147483648);
+        private static readonly IntPtr HKEY_CURRENT_USER = (IntPtr)(-2147483647);
+        private static readonly IntPtr HKEY_LOCAL_MACHINE = (IntPtr)(-2147483646);
+        private static readonly IntPtr HKEY_USERS = (IntPtr)(-2147483645);
+        private static readonly IntPtr HKEY_PERFORMANCE_DATA = (IntPtr)(-2147483644);
+        private static readonly IntPtr HKEY_CURRENT_CONFIG = (IntPtr)(-2147483643);
+        private static readonly IntPtr HKEY_DYN_DATA = (IntPtr)(-2147483642);
         [DllImport("advapi32.dll", EntryPoint="RegOpenKeyEx", SetLastError=true)]
         private static extern int RegOpenKeyEx(IntPtr hKey, string subKey, uint options, int samDesired, out IntPtr phkResult);
         [DllImport("advapi32.dll", EntryPoint="RegNotifyChangeKeyValue", SetLastError=true)]
@@ -108,21 +108,21 @@ namespace FollowerCore.Utilities
                 {
                     return false;
                 }
-                int num = 0;
+                int intValue = 0;
                 if (boxedValue.GetType() == typeof(int))
                 {
-                    bool flag = ReadInt32(hive, key, valueName, ref num);
-                    boxedValue = num;
+                    bool success = ReadInt32(hive, key, valueName, ref intValue);
+                    boxedValue = intValue;
                     value = (T)boxedValue;
-                    return flag;
+                    return success;
                 }
-                string str = "";
+                string stringValue = "";
                 if (boxedValue.GetType() == typeof(string))
                 {
-                    bool flag = ReadString(hive, key, valueName, ref str);
-                    boxedValue = str;
+                    bool success = ReadString(hive, key, valueName, ref stringValue);
+                    boxedValue = stringValue;
                     value = (T)boxedValue;
-                    return flag;
+                    return success;
                 }
             }
             catch (Exception)
@@ -137,14 +137,14 @@ namespace FollowerCore.Utilities
         /// </summary>
         public static bool ReadInt32(RegistryHive hive, string key, string valueName, ref int value)
         {
-            bool flag = false;
+            bool success = false;
             try
             {
-                uint num = 0;
-                flag = ReadInt32(GetHiveAsEnum(hive), key, valueName, ref num);
-                if (flag)
+                uint intValue = 0;
+                success = ReadInt32(GetHiveAsEnum(hive), key, valueName, ref intValue);
+                if (success)
                 {
-                    value = (int)num;
+                    value = (int)intValue;
                     // Successful reads are logged only when IsRegistryLoggingEnabled is set, but
                     // failed reads are always logged.
                     if (IsRegistryLoggingEnabled)
@@ -157,13 +157,13 @@ namespace FollowerCore.Utilities
                     // The -1 here is only a marker in the log text and is not written to value.
                     FollowerLog.Log("RegistryUtils::ReadInt32(MSFT)", Severity.WARNING, GetKeyAndValueAsString<int>(hive, key, valueName, -1));
                 }
-                return flag;
+                return success;
             }
             catch (Exception exception)
             {
                 FollowerLog.Log("RegistryUtils::ReadInt32(MSFT)", Severity.FATALERROR, GetKeyAndValueAsString<int>(hive, key, valueName, value), exception);
             }
-            return flag;
+            return success;
         }
 
         /// <summary>
@@ -171,13 +171,13 @@ namespace FollowerCore.Utilities
         /// </summary>
         private static bool ReadInt32(RegistryHiveType_tag hive, string key, string valueName, ref uint value)
         {
-            bool flag = false;
+            bool success = false;
             try
             {
-                uint num = 0;
+                uint intValue = 0;
                 if (_RegistryHelper != null)
                 {
-                    flag = _RegistryHelper.ReadRegistryInt32(hive, key, valueName, out num);
+                    success = _RegistryHelper.ReadRegistryInt32(hive, key, valueName, out intValue);
                 }
                 else
                 {
@@ -185,27 +185,27 @@ namespace FollowerCore.Utilities
                     // only log a warning and return false.
                     FollowerLog.Log("RegistryUtils::ReadInt32()", Severity.WARNING, GetKeyAndValueAsString<uint>((RegistryHive)hive, key, valueName, value));
                 }
-                if (flag)
+                if (success)
                 {
-                    value = num;
+                    value = intValue;
                 }
             }
             catch (Exception exception)
             {
                 FollowerLog.Log("RegistryUtils::ReadInt32()", Severity.FATALERROR, GetKeyAndValueAsString<uint>((RegistryHive)hive, key, valueName, value), exception);
             }
-            return flag;
+            return success;
         }
 
         public static bool ReadString(RegistryHive hive, string key, string valueName, ref string value)
         {
-            bool flag = false;
+            bool success = false;
             try
             {
                 // The caller's string is passed by ref and replaced only when the helper reports
                 // success.
-                flag = ReadString(GetHiveAsEnum(hive), key, valueName, ref value);
-                if (flag)
+                success = ReadString(GetHiveAsEnum(hive), key, valueName, ref value);
+                if (success)
                 {
                     if (IsRegistryLoggingEnabled)
                     {
@@ -216,13 +216,13 @@ namespace FollowerCore.Utilities
                 {
                     FollowerLog.Log("RegistryUtils::ReadString(MSFT)", Severity.WARNING, GetKeyAndValueAsString<string>(hive, key, valueName, ""));
                 }
-                return flag;
+                return success;
             }
             catch (Exception exception)
             {
                 FollowerLog.Log("RegistryUtils::ReadString(MSFT)", Severity.FATALERROR, GetKeyAndValueAsString<string>(hive, key, valueName, value), exception);
             }
-            return flag;
+            return success;
         }
 
         /// <summary>
@@ -231,29 +231,29 @@ namespace FollowerCore.Utilities
         /// </summary>
         private static bool ReadString(RegistryHiveType_tag hive, string key, string valueName, ref string value)
         {
-            bool flag = false;
+            bool success = false;
             try
             {
-                string str = "";
+                string stringValue = "";
                 if (_RegistryHelper != null)
                 {
-                    flag = _RegistryHelper.ReadRegistryString(hive, key, valueName, out str);
+                    success = _RegistryHelper.ReadRegistryString(hive, key, valueName, out stringValue);
                 }
                 else
                 {
                     FollowerLog.Log("RegistryUtils::ReadString()", Severity.WARNING, GetKeyAndValueAsString<string>((RegistryHive)hive, key, valueName, value));
                 }
-                if (flag)
+                if (success)
                 {
-                    value = str;
+                    value = stringValue;
                 }
-                return flag;
+                return success;
             }
             catch (Exception exception)
             {
                 FollowerLog.Log("RegistryUtils::ReadString()", Severity.FATALERROR, GetKeyAndValueAsString<string>((RegistryHive)hive, key, valueName, value), exception);
             }
-            return flag;
+            return success;
         }
 
         /// <summary>
@@ -261,11 +261,11 @@ namespace FollowerCore.Utilities
         /// </summary>
         public static bool WriteInt32(RegistryHive hive, string key, string valueName, int value)
         {
-            bool flag = false;
+            bool success = false;
             try
             {
-                flag = WriteInt32(GetHiveAsEnum(hive), key, valueName, (uint)value);
-                if (flag)
+                success = WriteInt32(GetHiveAsEnum(hive), key, valueName, (uint)value);
+                if (success)
                 {
                     if (IsRegistryLoggingEnabled)
                     {
@@ -276,44 +276,44 @@ namespace FollowerCore.Utilities
                 {
                     FollowerLog.Log("RegistryUtils::WriteInt32(MSFT)", Severity.WARNING, GetKeyAndValueAsString<int>(hive, key, valueName, value));
                 }
-                return flag;
+                return success;
             }
             catch (Exception exception)
             {
                 FollowerLog.Log("RegistryUtils::WriteInt32(MSFT)", Severity.FATALERROR, GetKeyAndValueAsString<int>(hive, key, valueName, value), exception);
             }
-            return flag;
+            return success;
         }
 
         private static bool WriteInt32(RegistryHiveType_tag hive, string key, string valueName, uint value)
         {
-            bool flag = false;
+            bool success = false;
             try
             {
                 if (_RegistryHelper != null)
                 {
-                    flag = _RegistryHelper.WriteRegistryInt32(hive, key, valueName, value);
+                    success = _RegistryHelper.WriteRegistryInt32(hive, key, valueName, value);
                 }
                 else
                 {
                     FollowerLog.Log("RegistryUtils::WriteInt32()", Severity.FATALERROR, GetKeyAndValueAsString<uint>((RegistryHive)hive, key, valueName, value));
                 }
-                return flag;
+                return success;
             }
             catch (Exception exception)
             {
                 FollowerLog.Log("RegistryUtils::WriteInt32()", Severity.FATALERROR, GetKeyAndValueAsString<uint>((RegistryHive)hive, key, valueName, value), exception);
             }
-            return flag;
+            return success;
         }
 
         public static bool WriteString(RegistryHive hive, string key, string valueName, string value)
         {
-            bool flag = false;
+            bool success = false;
             try
             {
-                flag = WriteString(GetHiveAsEnum(hive), key, valueName, value);
-                if (flag)
+                success = WriteString(GetHiveAsEnum(hive), key, valueName, value);
+                if (success)
                 {
                     if (IsRegistryLoggingEnabled)
                     {
@@ -324,13 +324,13 @@ namespace FollowerCore.Utilities
                 {
                     FollowerLog.Log("RegistryUtils::WriteString(MSFT)", Severity.WARNING, GetKeyAndValueAsString<string>(hive, key, valueName, value));
                 }
-                return flag;
+                return success;
             }
             catch (Exception exception)
             {
                 FollowerLog.Log("RegistryUtils::WriteString(MSFT)", Severity.FATALERROR, GetKeyAndValueAsString<string>(hive, key, valueName, value), exception);
             }
-            return flag;
+            return success;
         }
 
         /// <summary>
@@ -338,24 +338,24 @@ namespace FollowerCore.Utilities
         /// </summary>
         private static bool WriteString(RegistryHiveType_tag hive, string key, string valueName, string value)
         {
-            bool flag = false;
+            bool success = false;
             try
             {
                 if (_RegistryHelper != null)
                 {
-                    flag = _RegistryHelper.WriteRegistryString(hive, key, valueName, value);
+                    success = _RegistryHelper.WriteRegistryString(hive, key, valueName, value);
                 }
-                if (!flag)
+                if (!success)
                 {
                     FollowerLog.Log("RegistryUtils::WriteString()", Severity.FATALERROR, GetKeyAndValueAsString<string>((RegistryHive)hive, key, valueName, value));
                 }
-                return flag;
+                return success;
             }
             catch (Exception exception)
             {
                 FollowerLog.Log("RegistryUtils::WriteString()", Severity.FATALERROR, GetKeyAndValueAsString<string>((RegistryHive)hive, key, valueName, value), exception);
             }
-            return flag;
+            return success;
         }
 
         /// <summary>
@@ -364,12 +364,12 @@ namespace FollowerCore.Utilities
         /// </summary>
         public static bool KeyExists(RegistryHive hive, string key)
         {
-            bool flag = false;
+            bool success = false;
             try
             {
                 if (_RegistryHelper != null)
                 {
-                    flag = _RegistryHelper.KeyExists(GetHiveAsEnum(hive), key);
+                    success = _RegistryHelper.KeyExists(GetHiveAsEnum(hive), key);
                 }
                 FollowerLog.Log("RegistryUtils::KeyExists()", Severity.INFORMATION, GetKeyAsString(hive, key));
             }
@@ -377,7 +377,7 @@ namespace FollowerCore.Utilities
             {
                 FollowerLog.Log("RegistryUtils::KeyExists()", Severity.WARNING, GetKeyAsString(hive, key), exception);
             }
-            return flag;
+            return success;
         }
 
         /// <summary>
@@ -386,16 +386,16 @@ namespace FollowerCore.Utilities
         /// </summary>
         public static bool KeyExists(RegistryHive hive, string key, string valueName)
         {
-            bool flag = false;
+            bool success = false;
             try
             {
                 if (_RegistryHelper != null)
                 {
                     RegistryHiveType_tag hiveType = GetHiveAsEnum(hive);
-                    uint num;
-                    string str;
-                    flag = _RegistryHelper.ReadRegistryInt32(hiveType, key, valueName, out num)
-                        || _RegistryHelper.ReadRegistryString(hiveType, key, valueName, out str);
+                    uint intValue;
+                    string stringValue;
+                    success = _RegistryHelper.ReadRegistryInt32(hiveType, key, valueName, out intValue)
+                        || _RegistryHelper.ReadRegistryString(hiveType, key, valueName, out stringValue);
                 }
                 FollowerLog.Log("RegistryUtils::KeyExists()", Severity.INFORMATION, GetKeyAsString(hive, key) + "\n" + valueName);
             }
@@ -403,7 +403,7 @@ namespace FollowerCore.Utilities
             {
                 FollowerLog.Log("RegistryUtils::KeyExists()", Severity.WARNING, GetKeyAsString(hive, key) + "\n" + valueName, exception);
             }
-            return flag;
+            return success;
         }
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace FollowerCore.Utilities
 
         public static string GetKeyAndValueNameAsString(RegistryHive hive, string key, string valueName, Type type)
         {
-            string str = GetKeyAsString(hive, key);
+            string keyString = GetKeyAsString(hive, key);
             // An empty value name means the key's default value, which is shown as "@". A null
             // valueName throws.
             if (valueName.Length == 0)
@@ -453,7 +453,7 @@ namespace FollowerCore.Utilities
             }
             valueName = valueName + "=";
             valueName = valueName + type.ToString();
-            return (str + "\n" + valueName);
+            return (keyString + "\n" + valueName);
         }
 
         /// <summary>
@@ -462,7 +462,7 @@ namespace FollowerCore.Utilities
         /// </summary>
         public static string GetKeyAndValueAsString<T>(RegistryHive hive, string key, string valueName, T value)
         {
-            string str = GetKeyAsString(hive, key);
+            string keyString = GetKeyAsString(hive, key);
             if (valueName.Length == 0)
             {
                 valueName = "@";
@@ -471,7 +471,7 @@ namespace FollowerCore.Utilities
             valueName = valueName + value.GetType().ToString();
             valueName = valueName + ":";
             valueName = valueName + value.ToString();
-            return (str + "\n" + valueName);
+            return (keyString + "\n" + valueName);
         }
 
         public static int OpenKeyForNotification(RegistryHive hive, string key, ref IntPtr handle)
@@ -481,27 +481,27 @@ namespace FollowerCore.Utilities
         }
 
         /// <summary>
-        /// The access mask 0x20119 is KEY_READ (0x20019) combined with KEY_WOW64_64KEY (0x100), so
-        /// the 64-bit registry view is opened from a 32-bit process as well. handle is set only on
-        /// success, and the caller must release it with CloseKey.
+        /// The access mask adds KEY_WOW64_64KEY to KEY_READ, so the 64-bit registry view is opened
+        /// from a 32-bit process as well. handle is set only on success, and the caller must release
+        /// it with CloseKey.
         /// </summary>
         private static int OpenKeyForNotification(IntPtr hive, string key, ref IntPtr handle)
         {
             try
             {
-                IntPtr zero = IntPtr.Zero;
-                // The return value is the Win32 error code; zero means success.
-                int num = RegOpenKeyEx(hive, key, 0, 0x20119, out zero);
-                if (num == 0)
+                IntPtr keyHandle = IntPtr.Zero;
+                // The return value is the Win32 error code; ERROR_SUCCESS means success.
+                int result = RegOpenKeyEx(hive, key, 0, KEY_READ | KEY_WOW64_64KEY, out keyHandle);
+                if (result == ERROR_SUCCESS)
                 {
-                    handle = zero;
+                    handle = keyHandle;
                 }
-                return num;
+                return result;
             }
             catch (Exception)
             {
             }
-            return 0;
+            return ERROR_SUCCESS;
         }
 
         /// <summary>
@@ -675,20 +675,20 @@ namespace FollowerCore.Utilities
         /// </summary>
         private static bool IsCxUtilityServiceRunning()
         {
-            bool flag = IsCxUtilityServiceRunningNow();
-            int num = 0;
-            while (!flag && (num < 60))
+            bool isRunning = IsCxUtilityServiceRunningNow();
+            int retry = 0;
+            while (!isRunning && (retry < 60))
             {
-                flag = IsCxUtilityServiceRunningNow();
-                Thread.Sleep(0x3e8);
-                FollowerLog.Log("RegistryUtils.IsCxUtilityServiceRunning()", Severity.WARNING, "Retrying connect to utility service (CxUtilSvc) number " + num.ToString());
-                num++;
+                isRunning = IsCxUtilityServiceRunningNow();
+                Thread.Sleep(1000);
+                FollowerLog.Log("RegistryUtils.IsCxUtilityServiceRunning()", Severity.WARNING, "Retrying connect to utility service (CxUtilSvc) number " + retry.ToString());
+                retry++;
             }
-            if (!flag)
+            if (!isRunning)
             {
                 FollowerLog.Log("RegistryUtils.IsCxUtilityServiceRunning()", Severity.FATALERROR, "Timed out trying to connect to utility service (CxUtilSvc)");
             }
-            return flag;
+            return isRunning;
         }
 
         private static bool IsCxUtilityServiceRunningNow()
